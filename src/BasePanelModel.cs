@@ -1,0 +1,9 @@
+using FSiOSvr;
+
+namespace FSiOSvr
+{
+    class BasePanelModel
+    {
+        public BasePanelModel() { }
+    }
+}
