@@ -14,8 +14,7 @@ namespace FSiOSvr {
         // Listening 스레드 동작 상태에 대한 변수들
         private bool isStopped;
         /// <summary>
-        /// Default port; setServerPort only takes effect before the first start(), since the listen
-        /// socket is created once and reused.
+        /// Default port; setServerPort takes effect at the next start().
         /// </summary>
         private int portListen = 8009;
 
@@ -89,11 +88,9 @@ namespace FSiOSvr {
             this.isStopped = false;
 
             // 서버 포트 리슨 객체 초기화
-            if (listener == null) {
-                // Binds to every local interface on portListen; created only when null, so later
-                // port changes need a new Listener.
-                listener = new VelreZa.ListenSocket(System.Net.IPAddress.Any, this.portListen);
-            }
+            // Binds to every local interface on portListen; made anew at each start, so a changed
+            // port takes effect.
+            listener = new VelreZa.ListenSocket(System.Net.IPAddress.Any, this.portListen);
 
             // 서버 포트 리슨 수행
             listener.Start();
