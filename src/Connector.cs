@@ -52,7 +52,7 @@ namespace FSiOSvr
         byte[] rcvBufData;
         int offsetOfData = 0;
 
-        public Connector(TcpClient aClientTcp)
+        public Connector(TcpClient aClientTcp, BridgeModel aParentBridgeModel)
         {
             NetworkStream aStreamNetwork = aClientTcp.GetStream();
 
@@ -61,6 +61,8 @@ namespace FSiOSvr
 
             rcvBufHead = new byte[bufferSizeOfHead];
 
+            // 수신을 시작하기 전에 parent 에 등록 (첫 패킷, 끊김 처리가 parent 를 씀)
+            aParentBridgeModel.addNewClient(this);
             BeginReceive(rcvBufHead, offsetOfHead,  bufferSizeOfHead, new AsyncCallback(procReadingHead));
         }
 

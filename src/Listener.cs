@@ -70,10 +70,10 @@ namespace FSiOSvr {
             }
 
             // 신규 Client 접속 Connector 를 생성하여, ConnectorLine 에 추가
-            Connector newConnector = new Connector(client);
-            // The next BeginAcceptTcpClient is issued only after the parent has taken this client,
+            // The Connector hands itself to the parent before it reads. The next
+            // BeginAcceptTcpClient is issued only after the parent has taken this client,
             // so clients are accepted one at a time in this callback chain.
-            this.parent.addNewClient(newConnector);
+            new Connector(client, this.parent);
 
             // 다시 클라이언트의 요청을 대기한다.
             // 비동기 방식으로 다시 클라이언트의 접속 요청을 대기함.
