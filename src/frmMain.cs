@@ -7,7 +7,6 @@ namespace FSiOSvr
 {
     partial class frmMain : Form
     {
-        private string dataFolder;
         private LogForDebug logForDebug;
 
         public ChartFileModel modelCF;
@@ -20,7 +19,7 @@ namespace FSiOSvr
             InitializeComponent();
 
             // LogForDebug 는 끝에 구분자가 없는 경로를 받음
-            dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FSiOSvr");
+            string dataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "FSiOSvr");
             Directory.CreateDirectory(dataFolder);
 
             modelCF = new ChartFileModel(dataFolder);

@@ -62,11 +62,6 @@ namespace FsuipcSdk
 
         public bool FSUIPC_Write(int dwOffset, int dwSize, ref byte[] param, ref int token, ref int dwResult)
         {
-            if (param == null || param.Length < dwSize)
-            {
-                dwResult = 1;
-                return false;
-            }
             byte[] copy = new byte[dwSize];
             Buffer.BlockCopy(param, 0, copy, 0, dwSize);
             return enqueue(dwOffset, dwSize, copy, ref token, ref dwResult);
@@ -112,10 +107,10 @@ namespace FsuipcSdk
             lock (area)
             {
                 byte[] read;
-                if (!connected || !readResults.TryGetValue(token, out read) || param == null)
+                if (!connected || !readResults.TryGetValue(token, out read))
                     return false;
 
-                Buffer.BlockCopy(read, 0, param, 0, Math.Min(dwSize, Math.Min(read.Length, param.Length)));
+                Buffer.BlockCopy(read, 0, param, 0, Math.Min(dwSize, read.Length));
                 return true;
             }
         }
