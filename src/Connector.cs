@@ -309,16 +309,17 @@ namespace FSiOSvr
             if (e.GetType() == typeof(System.IO.IOException))
             {
                 System.IO.IOException ie = (System.IO.IOException)e ;
-                if ( ie.InnerException.GetType() == typeof( System.Net.Sockets.SocketException) ) {
+                if ( ie.InnerException is System.Net.Sockets.SocketException ) {
                     System.Net.Sockets.SocketException se = (System.Net.Sockets.SocketException)ie.InnerException;
 
 
                     if (se.SocketErrorCode == System.Net.Sockets.SocketError.ConnectionAborted)
                     {
                         debugMsg += "연결이 끊어짐. 클라이언트가 끊었음(!) " + e.Message;
-                        this.procClosingConnection();
                     }
                 }
+                // 끊김뿐 아니라 리셋 등 어떤 I/O 오류든 수신이 멈추므로 연결을 닫음
+                this.procClosingConnection();
                 result = 1;
             }
             else

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
@@ -16,6 +17,13 @@ namespace FSiOSvr.Tests
                 server.WaitForServerStatus("Connected client : 1");
                 using (Client second = new Client(server.port))
                     server.WaitForServerStatus("Connected clients : 2");
+                server.WaitForServerStatus("Connected client : 1");
+                // A client that resets the connection is let go as well.
+                TcpClient reset = new TcpClient();
+                reset.Connect(IPAddress.Loopback, server.port);
+                server.WaitForServerStatus("Connected clients : 2");
+                reset.Client.LingerState = new LingerOption(true, 0);
+                reset.Client.Close();
                 server.WaitForServerStatus("Connected client : 1");
                 first.Dispose();
                 server.WaitForServerStatus("Waiting connection...");
