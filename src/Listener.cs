@@ -62,8 +62,7 @@ namespace FSiOSvr {
 
             // 신규 Client 접속 요청을 수용함.
             try {
-                // On failure client stays null and a Connector is still built from it and passed
-                // to the parent.
+                // On failure client stays null: no Connector is made, and the accept is armed again.
                 client = listener.EndAcceptTcpClient(ar);
             } catch (Exception excp) {
                 System.Console.WriteLine("Listener_procAccecpting :: 신규 접속 연동중 문제 발생." + excp.ToString());
@@ -73,7 +72,9 @@ namespace FSiOSvr {
             // The Connector hands itself to the parent before it reads. The next
             // BeginAcceptTcpClient is issued only after the parent has taken this client,
             // so clients are accepted one at a time in this callback chain.
-            new Connector(client, this.parent);
+            if (client != null) {
+                new Connector(client, this.parent);
+            }
 
             // 다시 클라이언트의 요청을 대기한다.
             // 비동기 방식으로 다시 클라이언트의 접속 요청을 대기함.
