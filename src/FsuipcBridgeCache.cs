@@ -42,6 +42,10 @@ namespace FSiOSvr
         {
 
             CacheDataObject o = (CacheDataObject)dicReadingBuffer[key];
+            if (o == null)
+            {
+                return 0;
+            }
 
             Buffer.BlockCopy(o.value, 0, aValue, 0, o.sizeOfValue);
 

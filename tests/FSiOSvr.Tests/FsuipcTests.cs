@@ -64,6 +64,8 @@ namespace FSiOSvr.Tests
             {
                 // The simulator holds 0 at 0x3120: the cached standby frequency answers.
                 Assert.Equal(new byte[] { 0x80, 22 }, client.Request(2001, 1, 0x3120, Length(2)).data);
+                // A toggle before the active frequency was ever read.
+                Assert.Equal(0, client.Request(2002, 1, 0x3123, new byte[] { 1 }).flag);
 
                 client.Request(2002, 1, 0x0352, new byte[] { 0x10, 0x11 });
                 Assert.Equal(new byte[] { 0x10, 0x11 }, client.Request(2001, 1, 0x0352, Length(2)).data);
