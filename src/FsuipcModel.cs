@@ -356,6 +356,7 @@ namespace FSiOSvr
                     {
                         this.procAfterFailedWorkingWithFSUIPC();
                         Console.WriteLine("Failed to receive value from FS.");
+                        return 1;
                     }
                     
                 }
@@ -394,6 +395,7 @@ namespace FSiOSvr
             {
                 this.procAfterFailedWorkingWithFSUIPC();
                 Console.WriteLine("Failed to receive value from FS.");
+                return 1;
             }
 
             return 0;
