@@ -324,7 +324,7 @@ namespace FSiOSvr
             BridgePacket start = new BridgePacket(aPacket);
             start.code = 3003;
             start.flag = 2;  // Start of PDF data
-            double sizeOfDoc = (float)fileStreamOfPdf.Length / (float)lengthOfFileBlock;
+            double sizeOfDoc = (double)fileStreamOfPdf.Length / (double)lengthOfFileBlock;
             uint allBlockCount = (uint)(Math.Ceiling( sizeOfDoc )); // all block count
             start.data = BitConverter.GetBytes(allBlockCount);
             int resultSend = sendBroadCastSyncMode(start);
