@@ -174,8 +174,8 @@ namespace FSiOSvr
                     procChartDirJumpInto(aPacket);
                     break;
                 case 3003:
-                    SendPDFToClient sendPFDToClient = new SendPDFToClient(procChartSendToClient);
-                    sendPFDToClient.BeginInvoke(aPacket, null, null);
+                    SendPDFToClient sendPDFToClient = new SendPDFToClient(procChartSendToClient);
+                    sendPDFToClient.BeginInvoke(aPacket, null, null);
                     break;
                 case 3006:
                     procChartDirFullPath(aPacket);
@@ -406,11 +406,11 @@ namespace FSiOSvr
             sendBroadCast(cursorToSend);
 
             // Current dir name making
-            String currentDirNme = modelCF.currentDirName();
+            String currentDirName = modelCF.currentDirName();
             cursorToSend = new BridgePacket(aPacket);
             cursorToSend.code = 3002;
             cursorToSend.flag = 4;
-            cursorToSend.data = Encoding.UTF8.GetBytes(currentDirNme);
+            cursorToSend.data = Encoding.UTF8.GetBytes(currentDirName);
             sendBroadCast(cursorToSend);
 
 

@@ -141,12 +141,12 @@ namespace FSiOSvr
 
         public FileStream readFileInFolder(string fileName)
         {
-            string aZZiPath = currentFullPath() + "\\" + fileName;
+            string aPath = currentFullPath() + "\\" + fileName;
 
-            if (!isInsideBasePath(aZZiPath) || !File.Exists(aZZiPath))
+            if (!isInsideBasePath(aPath) || !File.Exists(aPath))
                 return null;
 
-			FileStream aFileStream = new FileStream(aZZiPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+			FileStream aFileStream = new FileStream(aPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 			return aFileStream;
         }
 

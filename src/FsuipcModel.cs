@@ -49,7 +49,7 @@ namespace FSiOSvr
         public void showLog(string stringMessage)
         {
             Console.WriteLine("FSUIPC-LOG :: " + stringMessage);
-            this.mainForm.setFsuipLog(stringMessage);
+            this.mainForm.setFsuipcLog(stringMessage);
         }
 
 

@@ -34,7 +34,7 @@ namespace FSiOSvr {
         // BackThread execution logic
         // **************************************
         // Listening 스레드 동작 로직
-        private void procAccecpting(IAsyncResult ar) {
+        private void procAccepting(IAsyncResult ar) {
 
             // stop 할 때, 프로세스를 점검중이지 않도록 한다.
             if (this.isStopped == true) {
@@ -65,7 +65,7 @@ namespace FSiOSvr {
                 // On failure client stays null: no Connector is made, and the accept is armed again.
                 client = listener.EndAcceptTcpClient(ar);
             } catch (Exception excp) {
-                System.Console.WriteLine("Listener_procAccecpting :: 신규 접속 연동중 문제 발생." + excp.ToString());
+                System.Console.WriteLine("Listener_procAccepting :: 신규 접속 연동중 문제 발생." + excp.ToString());
             }
 
             // 신규 Client 접속 Connector 를 생성하여, ConnectorLine 에 추가
@@ -78,7 +78,7 @@ namespace FSiOSvr {
 
             // 다시 클라이언트의 요청을 대기한다.
             // 비동기 방식으로 다시 클라이언트의 접속 요청을 대기함.
-            this.listener.BeginAcceptTcpClient(new AsyncCallback(procAccecpting), this.listener);
+            this.listener.BeginAcceptTcpClient(new AsyncCallback(procAccepting), this.listener);
         }
 
         // 현재 주어진 포트 상에서
@@ -97,7 +97,7 @@ namespace FSiOSvr {
             listener.Start();
 
             // 비동기 방식으로 클라이언트의 접속 요청을 대기함.
-            listener.BeginAcceptTcpClient(new AsyncCallback(procAccecpting), listener);
+            listener.BeginAcceptTcpClient(new AsyncCallback(procAccepting), listener);
 
             // 서버 프로그램이 가동중임을 알리는 초기 화면 표시
             this.showLog("Waiting connection");

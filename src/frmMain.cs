@@ -74,7 +74,7 @@ namespace FSiOSvr
             runInView(delegate { lblServerLog.Text = message; });
         }
 
-        public void setFsuipLog(string message)
+        public void setFsuipcLog(string message)
         {
             runInView(delegate { lblFsuipcLog.Text = message; });
         }
