@@ -13,7 +13,7 @@ namespace FSiOSvr
     class BridgeModel
     {
         private frmMain mainForm;
-        Listener goodListener;
+        Listener listener;
         public FsuipcModel modelFS;
         public ChartFileModel modelCF;
         public PathTrackingModel modelPT;
@@ -27,7 +27,7 @@ namespace FSiOSvr
         public BridgeModel(frmMain aFrmMain)
         {
             mainForm = aFrmMain;
-            goodListener = new Listener(this);
+            listener = new Listener(this);
             arrayClients = new ArrayList();
  
             collectServerInfo();
@@ -46,24 +46,24 @@ namespace FSiOSvr
 
         private void stopListen()
         {
-            goodListener.stop();
+            listener.stop();
         }
 
         private void startListen() 
         {
-            goodListener.setServerPort( mainForm.userSettedPortNo() );
+            listener.setServerPort( mainForm.userSettedPortNo() );
             collectServerInfo();
-            goodListener.start();
+            listener.start();
         }
 
 
         private void collectServerInfo()
         {
-            goodListener.refreshLocalStatus();
+            listener.refreshLocalStatus();
 
-            mainForm.setIPinView( goodListener.serverIP() );
-            mainForm.setPORTinView( goodListener.serverPort() );
-            mainForm.setListIPinView(goodListener.arrayIPAddress);
+            mainForm.setIPinView( listener.serverIP() );
+            mainForm.setPORTinView( listener.serverPort() );
+            mainForm.setListIPinView(listener.arrayIPAddress);
         }
 
         public void showLog(string stringMessage)
