@@ -280,25 +280,25 @@ namespace FSiOSvr
         protected void procChartDirFullPath(BridgePacket aPacket)
         {
             // Start
-            BridgePacket a = new BridgePacket(aPacket);
-            a.code = 3006;
-            a.flag = 2;  // Start of plan info
-            sendBroadCast(a);
+            BridgePacket packetToSend = new BridgePacket(aPacket);
+            packetToSend.code = 3006;
+            packetToSend.flag = 2;  // Start of plan info
+            sendBroadCast(packetToSend);
 
             // Point
             foreach (String aDirName in modelCF.stackedPath)
             {
-                a = new BridgePacket(aPacket);
-                a.code = 3006;
-                a.flag = 4;  // Next dir
-                a.data = Encoding.UTF8.GetBytes(aDirName);
-                sendBroadCast(a);
+                packetToSend = new BridgePacket(aPacket);
+                packetToSend.code = 3006;
+                packetToSend.flag = 4;  // Next dir
+                packetToSend.data = Encoding.UTF8.GetBytes(aDirName);
+                sendBroadCast(packetToSend);
             }
             // End
-            a = new BridgePacket(aPacket);
-            a.code = 3006;
-            a.flag = 3;  // End of plan info
-            sendBroadCast(a);
+            packetToSend = new BridgePacket(aPacket);
+            packetToSend.code = 3006;
+            packetToSend.flag = 3;  // End of plan info
+            sendBroadCast(packetToSend);
         }
 
         //Asyn를 해야 함. --> 찾았네- 펑션콜1하나 더 만드는구나. .with try catch조차 이미 정의 되어 있어서. 
@@ -312,10 +312,10 @@ namespace FSiOSvr
 
             if (fileStreamOfPdf == null)
             {
-                BridgePacket a = new BridgePacket(aPacket);
-                a.code = 3003;
-                a.flag = 1; // no such file.
-                sendBroadCastSyncMode(a);
+                BridgePacket packetToSend = new BridgePacket(aPacket);
+                packetToSend.code = 3003;
+                packetToSend.flag = 1; // no such file.
+                sendBroadCastSyncMode(packetToSend);
                 return;
             }
 
@@ -449,22 +449,22 @@ namespace FSiOSvr
             Console.WriteLine(mainForm.flightPlan());
 
             // split
-            string[] c = mainForm.flightPlan().Split(new char[] { '\x0d', '\x0a' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] planLines = mainForm.flightPlan().Split(new char[] { '\x0d', '\x0a' }, StringSplitOptions.RemoveEmptyEntries);
             int i;
-            for (i = 0; i < c.Count(); i++)
+            for (i = 0; i < planLines.Count(); i++)
             {
                 aPacket.flag = 0x00;
                 if (i == 0)
                 {
                     aPacket.flag = 0x02;
                 }
-                else if (i == c.Count() - 1)
+                else if (i == planLines.Count() - 1)
                 {
                     aPacket.flag = 0x03;
                 }
 
                 // StringPacket
-                aPacket.data = Encoding.UTF8.GetBytes(c[i]);
+                aPacket.data = Encoding.UTF8.GetBytes(planLines[i]);
                 sendBroadCast(aPacket);
             }
 
