@@ -68,7 +68,7 @@ namespace FSiOSvr
             // 주파수가 없을 때 실행되지 않도록 보완
             byte[] preferTemp = new byte[2] { 0x00 | 0x80, 22 };   // |0x80 하면 양수로 적용됨.
 
-            cacheBridge.setValue(12576, 2, ref preferTemp);
+            cacheBridge.setValue(offsetForNAV2STD, 2, ref preferTemp);
 
 
             waitCount = 5;
@@ -338,7 +338,7 @@ namespace FSiOSvr
                             this.cacheBridge.setValue(offsetForNAV2ACT, 2, ref aPacket.data);
                         }
                         else
-                            if (aPacket.offs == 12576)
+                            if (aPacket.offs == offsetForNAV2STD)
                             {
                                 int tempFreq = (int)BitConverter.ToInt16(aPacket.data, 0);   // 0000 0440 (1088 ) 
                                 if (tempFreq == 0)
