@@ -324,7 +324,7 @@ namespace FSiOSvr
             BridgePacket start = new BridgePacket(aPacket);
             start.code = 3003;
             start.flag = 2;  // Start of PDF data
-            double sizeOfDoc = (double)fileStreamOfPdf.Length / (double)lengthOfFileBlock;
+            double sizeOfDoc = (double)fileStreamOfPdf.Length / lengthOfFileBlock;
             uint allBlockCount = (uint)(Math.Ceiling( sizeOfDoc )); // all block count
             start.data = BitConverter.GetBytes(allBlockCount);
             int resultSend = sendBroadCastSyncMode(start);
@@ -480,7 +480,7 @@ namespace FSiOSvr
         protected short ToShort(short byte1, short byte2)
         {
             int tmp;
-            tmp = (((int)byte2) << 8) + ((int)byte1);
+            tmp = (byte2 << 8) + byte1;
             short n = (short)tmp;
 
             return n;

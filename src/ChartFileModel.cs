@@ -146,8 +146,7 @@ namespace FSiOSvr
             if (!isInsideBasePath(aPath) || !File.Exists(aPath))
                 return null;
 
-			FileStream aFileStream = new FileStream(aPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
-			return aFileStream;
+			return new FileStream(aPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
         }
 
         private Boolean isInsideBasePath(string aPath)

@@ -54,10 +54,8 @@ namespace FSiOSvr
 
         public Connector(TcpClient aClientTcp, BridgeModel aParentBridgeModel)
         {
-            NetworkStream aStreamNetwork = aClientTcp.GetStream();
-
             clientTcp = aClientTcp;
-            streamNetwork = aStreamNetwork;
+            streamNetwork = aClientTcp.GetStream();
 
             rcvBufHead = new byte[bufferSizeOfHead];
 
@@ -123,8 +121,7 @@ namespace FSiOSvr
             
             
             // 헤더 읽기 완료
-            BridgePacket tmpPacket = new BridgePacket(null);
-            packetBridge = tmpPacket;
+            packetBridge = new BridgePacket(null);
             
             packetBridge.sequ = BitConverter.ToUInt16(rcvBufHead, 0);
             packetBridge.code = BitConverter.ToUInt16(rcvBufHead, 2);

@@ -340,7 +340,7 @@ namespace FSiOSvr
                         else
                             if (aPacket.offs == offsetForNAV2STD)
                             {
-                                int tempFreq = (int)BitConverter.ToInt16(aPacket.data, 0);   // 0000 0440 (1088 ) 
+                                int tempFreq = BitConverter.ToInt16(aPacket.data, 0);   // 0000 0440 (1088 ) 
                                 if (tempFreq == 0)
                                 {
                                     // get data from cache
